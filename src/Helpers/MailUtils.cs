@@ -13,7 +13,7 @@ public static class MailUtils
     /// Replaces every {{key}} occurrence. Keys without a placeholder are ignored, and placeholders
     /// without a key remain in the text.
     /// </summary>
-    public static string ReplacePlaceholders(string templateString, Dictionary<string, string> messageVariables, bool escapeHtml = false)
+    public static string ReplacePlaceholders(string templateString, Dictionary<string, string> messageVariables, bool isRaw = true)
     {
         if (templateString == null)
         {
@@ -27,7 +27,7 @@ public static class MailUtils
             var value = rawValue;
 
             // Only values are encoded. The template itself is assumed to already be HTML.
-            if (escapeHtml)
+            if (!isRaw)
             {
                 value = System.Web.HttpUtility.HtmlEncode(value);
             }

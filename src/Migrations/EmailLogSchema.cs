@@ -3,7 +3,6 @@ using Umbraco.Cms.Infrastructure.Persistence.DatabaseAnnotations;
 using ColumnAttribute = NPoco.ColumnAttribute;
 using ExplicitColumnsAttribute = NPoco.ExplicitColumnsAttribute;
 using PrimaryKeyAttribute = NPoco.PrimaryKeyAttribute;
-using TableAttribute = Umbraco.Cms.Infrastructure.Persistence.DatabaseAnnotations.TableAttribute;
 using TableNameAttribute = NPoco.TableNameAttribute;
 
 namespace Application.Common.Migrations

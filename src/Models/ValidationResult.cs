@@ -3,4 +3,4 @@ namespace Application.Common.Models;
 /// <summary>
 /// Positional record, so two results with equal Success and Message compare equal.
 /// </summary>
-public record ValidationResult(bool Success, string Message);
+public record ValidationResult(bool Success, string? Message = null);
