@@ -24,7 +24,7 @@ public static class UmbracoStandInServiceCollectionExtensions
     /// <summary>Registers the stand-in host on the SQLite file of connection string "umbracoDbDSN".</summary>
     public static IServiceCollection AddUmbracoStandIn(this IServiceCollection services, IConfiguration configuration)
     {
-        services.AddSingleton<IScopeProvider>(new ScopeProvider(configuration.GetConnectionString("umbracoDbDSN")!));
+        services.AddSingleton<IScopeProvider>(_ => new ScopeProvider(configuration.GetConnectionString("umbracoDbDSN")!));
         services.AddSingleton<IKeyValueService, KeyValueService>();
         services.TryAddSingleton<IRuntimeState, RuntimeState>();
         services.AddSingleton<IMigrationPlanExecutor, MigrationPlanExecutor>();
