@@ -82,7 +82,7 @@ namespace Application.Common.Extensions
 
             decimal? ratio = content.GetHeightRatio();
             if (ratio != null)
-                return (int)Math.Round(relativeToWidth * ratio.Value);
+                return (int)Math.Round(relativeToWidth * ratio.Value, MidpointRounding.AwayFromZero);
             return content.GetHeight();
         }
 
@@ -96,7 +96,7 @@ namespace Application.Common.Extensions
 
             int? width = content.GetWidth();
             if (width != null)
-                return (int)Math.Round(width.Value * heightRatio);
+                return (int)Math.Round(width.Value * heightRatio, MidpointRounding.AwayFromZero);
             return content.GetHeight();
         }
 
@@ -111,7 +111,7 @@ namespace Application.Common.Extensions
             if (heightRatio <= 0)
                 throw new InvalidOperationException("Height ratio has to be larger than zero");
 
-            return (int)Math.Round(relativeToWidth * heightRatio);
+            return (int)Math.Round(relativeToWidth * heightRatio, MidpointRounding.AwayFromZero);
         }
 
         /// <summary>

@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Text.RegularExpressions;
 
 namespace Application.Common.Helpers;
@@ -17,8 +18,8 @@ public static class FormUtils
         var regex = new Regex("^[0-9]{14}$");
 
         if (regex.IsMatch(timestamp)
-            && long.TryParse(timestamp, out _)
-            && long.Parse(GetCurrentFormTimestamp()) - long.Parse(timestamp) > delay)
+            && DateTime.TryParseExact(timestamp, "yyyyMMddHHmmss", CultureInfo.InvariantCulture, DateTimeStyles.None, out var created)
+            && (DateTime.Now - created).TotalSeconds > delay)
         {
             return true;
         }
