@@ -27,7 +27,7 @@ internal static class TestContent
         var contentType = new Mock<IPublishedContentType>();
         var content = new Mock<IPublishedContent>();
         content.Setup(c => c.ContentType).Returns(contentType.Object);
-        content.Setup(c => c.ItemType).Returns(PublishedItemType.Content);
+        contentType.Setup(t => t.ItemType).Returns(PublishedItemType.Content);
         content.Setup(c => c.Cultures).Returns(cultures.ToDictionary(c => c, c => new PublishedCultureInfo(c, c, null, DateTime.Now)));
         foreach (var (alias, value) in values)
         {
