@@ -102,7 +102,7 @@ public sealed class GenericEmailServiceTests : IDisposable
             attachments: attachments);
 
         var received = Received().Attachments.OfType<MimePart>()
-            .Select(part => part.FileName + ":" + new StreamReader(part.Content.Open()).ReadToEnd());
+            .Select(part => part.FileName + ":" + new StreamReader(part.Content!.Open()).ReadToEnd());
         Assert.Equal(["a.txt:from a file", "b.txt:from a stream", "c.txt:from a part"], received);
     }
 

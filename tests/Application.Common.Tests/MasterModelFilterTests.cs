@@ -31,7 +31,7 @@ public class MasterModelFilterTests
 
         var context = new ActionExecutedContext(new ActionContext(new DefaultHttpContext(), new RouteData(), new ActionDescriptor()),
             [], controller) { Result = result };
-        new MasterModelFilter(Mock.Of<IMasterModelFactory>(f => f.Create(null) == _model)).OnActionExecuted(context);
+        new MasterModelFilter(Mock.Of<IMasterModelFactory>(f => f.Create(null!) == _model)).OnActionExecuted(context);
         return controller.ViewData.GetMasterModel();
     }
 
