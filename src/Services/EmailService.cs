@@ -326,6 +326,12 @@ public class EmailService
                 throw;
             }
         }
+
+        // Streams and Attachment objects belong to the caller and are shared by every workflow, so
+        // they are detached before the message is disposed.
+        foreach (var shared in message.Attachments.Where(a =>
+                     attachments!.ContainsValue(a) || attachments.ContainsValue(a.ContentStream)).ToList())
+            message.Attachments.Remove(shared);
     }
 
     /// <summary>

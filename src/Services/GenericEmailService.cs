@@ -346,6 +346,16 @@ public class GenericEmailService
             // Logged and rethrown, so callers still see the failure.
             throw;
         }
+
+        // The caller's MIME parts are shared by every workflow, so they are detached before the
+        // message is disposed.
+        if (attachments != null && message.Body is Multipart mixed)
+        {
+            foreach (var mimePartSource in attachments.Values.OfType<MimePartSource>())
+            {
+                mixed.Remove(mimePartSource.MimePart);
+            }
+        }
     }
 
     private void ReplacePlaceholders(EmailWorkflowFields workflow, Dictionary<string, string>? phData)

@@ -107,6 +107,28 @@ public sealed class GenericEmailServiceTests : IDisposable
     }
 
     [Fact]
+    public async Task Stream_and_part_attachments_reach_every_workflow()
+    {
+        var mimePart = new MimePart("text", "plain")
+        {
+            Content = new MimeContent(new MemoryStream("from a part"u8.ToArray())), FileName = "c.txt"
+        };
+        var attachments = new Dictionary<string, MailAttachmentSource>
+        {
+            ["b.txt"] = new MemoryStream("from a stream"u8.ToArray()), ["c.txt"] = mimePart
+        };
+        var second = Workflow();
+        second.To = "john@example.com";
+
+        await CreateService().ProcessEmailWorkflowsAsync(Variables, [Workflow(), second], attachments);
+
+        foreach (var file in Directory.GetFiles(_server.Folder))
+            Assert.Equal(["b.txt:from a stream", "c.txt:from a part"], MimeMessage.Load(file).Attachments.OfType<MimePart>()
+                .Select(part => part.FileName + ":" + new StreamReader(part.Content!.Open()).ReadToEnd()));
+        Assert.Equal(2, Directory.GetFiles(_server.Folder).Length);
+    }
+
+    [Fact]
     public async Task Invalid_workflows_and_templates_raise_the_codes_errors()
     {
         var service = CreateService();
