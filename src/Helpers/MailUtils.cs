@@ -62,7 +62,7 @@ public static class MailUtils
             {
                 var src = img.Attributes["src"];
 
-                if (src.Value.StartsWith("/"))
+                if (src.Value.StartsWith("/") && !src.Value.StartsWith("//"))
                 {
                     src.Value = baseUrl + src.Value;
                 }
@@ -75,7 +75,7 @@ public static class MailUtils
             {
                 var href = anchor.Attributes["href"];
 
-                if (href.Value.StartsWith("/"))
+                if (href.Value.StartsWith("/") && !href.Value.StartsWith("//"))
                 {
                     href.Value = baseUrl + href.Value;
                 }
