@@ -1,3 +1,4 @@
+using Application.Common.Models.Configuration;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
@@ -14,7 +15,7 @@ public static class ImageSharpInitializer
         this IServiceCollection services,
         IConfiguration config)
     {
-        var imageProcessorSettings = config.GetSection("Application:ImageProcessor");
+        var imageProcessorSettings = config.GetSection(ImageProcessorSettings.ConfigurationKey);
         services.Configure<ImageSharpMiddlewareOptions>(options =>
         {
             // Rewrites the ImageSharp commands of each request before processing: optional WebP
@@ -28,9 +29,7 @@ public static class ImageSharpInitializer
                 // Exclude Umbraco backoffice
                 if (referer.StartsWith($"{context.Context.Request.Scheme}://{context.Context.Request.Host}/umbraco"))
                 {
-                    {
-                        return Task.CompletedTask;
-                    }
+                    return Task.CompletedTask;
                 }
 
                 // Backoffice assets are served as requested, with neither conversion nor the size
