@@ -120,12 +120,11 @@ namespace Application.Common.Extensions
         /// </summary>
         public static decimal? GetHeightRatio(this IPublishedContent content)
         {
-            decimal? ratio = null;
             var width = content.GetWidth();
             var height = content.GetHeight();
             if (width != null && height != null)
                 return Math.Round((decimal)height / width.Value, 6, MidpointRounding.AwayFromZero);
-            return ratio;
+            return null;
         }
 
         /// <summary>
@@ -133,8 +132,8 @@ namespace Application.Common.Extensions
         /// </summary>
         public static string GetPaddingTopStyle(this IPublishedContent content, string defaultValue = "")
         {
-            var x = content.GetHeightRatio();
-            return x != null ? "padding-top: " + Math.Round(x.Value * 100, 4, MidpointRounding.AwayFromZero).ToHtmlString() + "%" : defaultValue;
+            var ratio = content.GetHeightRatio();
+            return ratio != null ? "padding-top: " + Math.Round(ratio.Value * 100, 4, MidpointRounding.AwayFromZero).ToHtmlString() + "%" : defaultValue;
         }
 
         public static string GetAltText(this IPublishedContent content, string defaultValue = "")
