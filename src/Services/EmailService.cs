@@ -369,15 +369,15 @@ public class EmailService
         return model;
     }
 
-    private void ReplacePlaceholders(EmailWorkflowFields workflow, Dictionary<string, string> phData)
+    private void ReplacePlaceholders(EmailWorkflowFields workflow, Dictionary<string, string> messageVariables)
     {
-        workflow.Subject = MailUtils.ReplacePlaceholders(workflow.Subject, phData);
-        workflow.Body = MailUtils.ReplacePlaceholders(workflow.Body, phData);
-        workflow.To = MailUtils.ReplacePlaceholders(workflow.To, phData);
-        workflow.ReplyTo = MailUtils.ReplacePlaceholders(workflow.ReplyTo, phData);
-        workflow.Cc = MailUtils.ReplacePlaceholders(workflow.Cc, phData);
-        workflow.Bcc = MailUtils.ReplacePlaceholders(workflow.Bcc, phData);
-        workflow.From = MailUtils.ReplacePlaceholders(workflow.From, phData);
-        workflow.FromName = MailUtils.ReplacePlaceholders(workflow.FromName, phData);
+        workflow.Subject = MailUtils.ReplacePlaceholders(workflow.Subject, messageVariables);
+        workflow.Body = MailUtils.ReplacePlaceholders(workflow.Body, messageVariables);
+        workflow.To = MailUtils.ReplacePlaceholders(workflow.To, messageVariables);
+        workflow.ReplyTo = MailUtils.ReplacePlaceholders(workflow.ReplyTo, messageVariables);
+        workflow.Cc = MailUtils.ReplacePlaceholders(workflow.Cc, messageVariables);
+        workflow.Bcc = MailUtils.ReplacePlaceholders(workflow.Bcc, messageVariables);
+        workflow.From = MailUtils.ReplacePlaceholders(workflow.From, messageVariables);
+        workflow.FromName = MailUtils.ReplacePlaceholders(workflow.FromName, messageVariables);
     }
 }

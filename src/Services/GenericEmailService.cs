@@ -358,16 +358,16 @@ public class GenericEmailService
         }
     }
 
-    private void ReplacePlaceholders(EmailWorkflowFields workflow, Dictionary<string, string>? phData)
+    private void ReplacePlaceholders(EmailWorkflowFields workflow, Dictionary<string, string>? messageVariables)
     {
-        workflow.Subject = MailUtils.ReplacePlaceholders(workflow.Subject, phData, isRaw: false);
-        workflow.Body = MailUtils.ReplacePlaceholders(workflow.Body, phData, isRaw: false);
-        workflow.To = MailUtils.ReplacePlaceholders(workflow.To, phData, isRaw: false);
-        workflow.ReplyTo = MailUtils.ReplacePlaceholders(workflow.ReplyTo, phData, isRaw: false);
-        workflow.Cc = MailUtils.ReplacePlaceholders(workflow.Cc, phData, isRaw: false);
-        workflow.Bcc = MailUtils.ReplacePlaceholders(workflow.Bcc, phData, isRaw: false);
-        workflow.From = MailUtils.ReplacePlaceholders(workflow.From, phData, isRaw: false);
-        workflow.FromName = MailUtils.ReplacePlaceholders(workflow.FromName, phData, isRaw: false);
+        workflow.Subject = MailUtils.ReplacePlaceholders(workflow.Subject, messageVariables, isRaw: false);
+        workflow.Body = MailUtils.ReplacePlaceholders(workflow.Body, messageVariables, isRaw: false);
+        workflow.To = MailUtils.ReplacePlaceholders(workflow.To, messageVariables, isRaw: false);
+        workflow.ReplyTo = MailUtils.ReplacePlaceholders(workflow.ReplyTo, messageVariables, isRaw: false);
+        workflow.Cc = MailUtils.ReplacePlaceholders(workflow.Cc, messageVariables, isRaw: false);
+        workflow.Bcc = MailUtils.ReplacePlaceholders(workflow.Bcc, messageVariables, isRaw: false);
+        workflow.From = MailUtils.ReplacePlaceholders(workflow.From, messageVariables, isRaw: false);
+        workflow.FromName = MailUtils.ReplacePlaceholders(workflow.FromName, messageVariables, isRaw: false);
     }
 
     /// <summary>
